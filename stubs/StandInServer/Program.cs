@@ -1,11 +1,14 @@
 // Stand-in server for the outside services the board utility calls, which cannot be had here:
-// the admin web service (sites, receiver configurations) and the firmware download. It listens on
+// the admin web service (sites, receiver configurations), the device service (creates a device
+// and its pass) and the firmware download. It listens on
 // the URL in appsettings.json (http://localhost:5080, where settings.json points), or on --urls.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Text.Json;
+using System.Threading;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 
@@ -44,6 +47,24 @@ public static class StandInServer
                 receiverConfigs.Add(receiverConfig);
             }
             return Results.Ok();
+        });
+
+        // The device service: each request with the right token gets a new device with a pass of
+        // its own and the labels it sent.
+        var vconToken = app.Configuration["VconToken"];
+        var deviceCount = 0;
+        app.MapPost("/vcon/devices", (HttpRequest request, JsonElement device) =>
+        {
+            if (request.Headers.Authorization.ToString() != "Bearer " + vconToken)
+                return Results.Unauthorized();
+
+            return Results.Ok(new
+            {
+                did = Interlocked.Increment(ref deviceCount),
+                pass = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant(),
+                labels = device.GetProperty("labels"),
+                created_at = DateTime.UtcNow.ToString("o")
+            });
         });
 
         app.MapGet("/firmware/4m.full.hex", () => Results.File(Path.Combine(AppContext.BaseDirectory, "4m.full.hex"), "application/octet-stream"));

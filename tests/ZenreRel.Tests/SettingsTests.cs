@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using Xunit;
 using ZenreRel.Business.Helpers;
-using ZenreRel.Types;
 
 namespace ZenreRel.Tests
 {
@@ -13,13 +11,11 @@ namespace ZenreRel.Tests
         [Fact]
         public void ShippedSettingsDecryptAsGetSettingsDoes()
         {
-            var json = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "settings.json"));
-            var settings = UtilityHelper.DeserializeJson<AppSettings>(json);
-            var aesHelper = new AesHelper(PlaceholderKey);
+            var settings = TestSettings.Load();
 
-            Assert.NotEmpty(aesHelper.DecryptToString(settings.MqttSettings.MqttUser));
-            Assert.NotEmpty(aesHelper.DecryptToString(settings.MqttSettings.MqttPassword));
-            Assert.NotEmpty(aesHelper.DecryptToString(settings.VconSettings.VconToken));
+            Assert.NotEmpty(settings.MqttSettings.MqttUser);
+            Assert.NotEmpty(settings.MqttSettings.MqttPassword);
+            Assert.NotEmpty(settings.VconSettings.VconToken);
             Assert.False(string.IsNullOrEmpty(settings.AdminApiUrl));
             Assert.False(string.IsNullOrEmpty(settings.FirmwareUrl));
             Assert.False(string.IsNullOrEmpty(settings.VconSettings.VconUrl));
