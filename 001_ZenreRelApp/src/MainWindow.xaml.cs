@@ -32,15 +32,13 @@ namespace ZenreRel.App
         #region Startup
 
         /// <summary>
-        /// Order matters: pages are created before the checks so PrepareApplication can hand them
-        /// the sites, and a failed check ends startup before any network call.
+        /// Order matters: pages are created after the checks, since ReceiverFlash reads
+        /// settings.json, and before PrepareApplication, which hands them the sites. A failed check
+        /// ends startup before any network call.
         /// </summary>
         public MainWindow()
         {
             InitializeComponent();
-
-            _receiversFlash = new ReceiverFlash();
-            _locationReceivers = new LocationReceivers();
 
             if (!ValidSettings())
             {
@@ -55,6 +53,9 @@ namespace ZenreRel.App
                 Application.Current.Shutdown();
                 return;
             }
+
+            _receiversFlash = new ReceiverFlash();
+            _locationReceivers = new LocationReceivers();
 
             PrepareApplication();
 

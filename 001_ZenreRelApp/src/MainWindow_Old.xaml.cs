@@ -12,6 +12,7 @@ using ZenreRel.Business;
 using ZenreRel.Business.Helpers;
 using ZenreRel.Business.Services;
 using ZenreRel.Types;
+using ValidationResult = ZenreRel.Types.ValidationResult;
 using File = System.IO.File;
 
 namespace ZenreRel.App

@@ -10,6 +10,7 @@ using System.Windows.Threading;
 using ZenreRel.Business;
 using ZenreRel.Business.Helpers;
 using ZenreRel.Types;
+using ValidationResult = ZenreRel.Types.ValidationResult;
 using ZenreRel.Types.vcon;
 using Newtonsoft.Json;
 

@@ -65,6 +65,12 @@ namespace ZenreRel.App.Pages
             }
         }
 
+        private void btnReFlash_Click(object sender, RoutedEventArgs e)
+        {
+            // Each row's button has that row's ReceiverConfig as its data context.
+            ReFlashReceiver((ReceiverConfig)((Button)sender).DataContext);
+        }
+
         private void ReFlashReceiver(ReceiverConfig receiver)
         {
             FlashPopup flashWindow = new FlashPopup(receiver, _sites);

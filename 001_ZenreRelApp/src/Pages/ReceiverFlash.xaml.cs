@@ -11,6 +11,7 @@ using System.Windows.Media;
 using ZenreRel.Business;
 using ZenreRel.Business.Helpers;
 using ZenreRel.Types;
+using ValidationResult = ZenreRel.Types.ValidationResult;
 
 namespace ZenreRel.App.Pages
 {
