@@ -26,7 +26,8 @@ namespace ZenreRel.Tests
             Directory.SetCurrentDirectory(_rootFolder);
             var mos = Path.Combine(UtilityHelper.CLIFolder, "mos");
             File.Copy(Path.Combine(AppContext.BaseDirectory, "mos"), mos);
-            File.SetUnixFileMode(mos, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            if (!OperatingSystem.IsWindows())
+                File.SetUnixFileMode(mos, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
             _manager.PowerShellStatusUpdate += (source, args) => { lock (_messages) _messages.Add(args.Message); };
         }
 
