@@ -1,7 +1,7 @@
 // Stand-in server for the outside services the board utility calls, which cannot be had here:
 // the admin web service (sites, receiver configurations), the device service (creates a device
-// and its pass) and the firmware download. It listens on
-// the URL in appsettings.json (http://localhost:5080, where settings.json points), or on --urls.
+// and its pass) and the firmware download. It listens on the URL in appsettings.json
+// (http://localhost:5080, where settings.json points), or on --urls.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -19,7 +19,7 @@ namespace ZenreRel.Tests
             _standIn = standIn;
         }
 
-        private ValidationResult Batch(int numberOfReceivers, int startingReceiverNumber, bool isPoe)
+        private ValidationResult Batch(int numberOfReceivers, int startingReceiverNumber)
         {
             var settings = TestSettings.Load();
             settings.VconSettings.VconUrl = _standIn.BaseUrl + "/vcon/devices";
@@ -34,7 +34,7 @@ namespace ZenreRel.Tests
                 MacPrefix = site.macPrefix,
                 WifiSsid = "PlantNet",
                 WifiPassword = "wifi-secret",
-                IsPoe = isPoe,
+                IsPoe = false,
                 Settings = settings,
                 Site = site
             };
@@ -43,7 +43,7 @@ namespace ZenreRel.Tests
         [Fact]
         public async Task CreatesOneConfigurationPerBoardWithItsOwnDeviceToken()
         {
-            var configurations = await _manager.CreateConfigurations(Batch(3, 7, false));
+            var configurations = await _manager.CreateConfigurations(Batch(3, 7));
 
             Assert.Equal(new[] { "AA:BB:CC:7", "AA:BB:CC:8", "AA:BB:CC:9" }, configurations.Select(c => c.ReceiverMac));
             Assert.Equal(new[] { "AABBCC-7", "AABBCC-8", "AABBCC-9" }, configurations.Select(c => c.DeviceName));
@@ -56,7 +56,7 @@ namespace ZenreRel.Tests
         [Fact]
         public async Task WrongDeviceServiceTokenFailsTheBatch()
         {
-            var config = Batch(2, 1, false);
+            var config = Batch(2, 1);
             config.Settings.VconSettings.VconToken = "not-the-token";
 
             await Assert.ThrowsAsync<HttpRequestException>(() => _manager.CreateConfigurations(config));
@@ -65,7 +65,7 @@ namespace ZenreRel.Tests
         [Fact]
         public async Task WiFiAndPoEJsonCarryTheBoardValues()
         {
-            var configuration = (await _manager.CreateConfigurations(Batch(1, 4, false))).Single();
+            var configuration = (await _manager.CreateConfigurations(Batch(1, 4))).Single();
             var settings = configuration.Settings;
 
             var wifi = JObject.Parse(_manager.GetWiFiConfigAsJson(configuration));
