@@ -134,10 +134,25 @@ namespace ZenreRel.App
             if (settings != null)
             {
                 var VBAdminService = new VbAdminService(settings.AdminApiUrl);
-                // GetSites runs on a pool thread while the UI thread waits. An exception from it
-                // surfaces wrapped by Wait and is not caught here.
+                // GetSites runs on a pool thread while the UI thread waits. A failure ends startup
+                // like a failed check, since neither page works without the sites.
                 var t = Task.Run(() => VBAdminService.GetSites());
-                t.Wait();
+                try
+                {
+                    t.Wait();
+                }
+                catch (Exception ex)
+                {
+                    splashScreen.Close();
+                    MessageBox.Show(
+                        "ERROR: " + ex.GetBaseException().Message,
+                        "IxvadorBadge Board Utility",
+                        MessageBoxButton.OK,
+                        MessageBoxImage.Error
+                    );
+                    Application.Current.Shutdown();
+                    return;
+                }
                 var sites = t.Result;
 
                 // Sorted once so both pages list sites in name order.

@@ -46,7 +46,9 @@ namespace ZenreRel.App
             splashScreen.Show();
             splashScreen.Status = "Downloading sites data...";
 
-            Task.Run(() => LoadSitesComboBoxAsync());
+            Task.Run(() => LoadSitesComboBoxAsync()).ContinueWith(t => Dispatcher.Invoke(() =>
+                MessageBox.Show(this, "Unable to load sites. " + t.Exception.GetBaseException().Message, "Application Error",
+                    MessageBoxButton.OK, MessageBoxImage.Error)), TaskContinuationOptions.OnlyOnFaulted);
 
             for (var i = 1; i < 25; i++)
             {
@@ -133,7 +135,15 @@ namespace ZenreRel.App
                 if (configConfirmation == MessageBoxResult.Yes)
                 {
                     ProvisionButton.IsEnabled = false;
-                    var configurations = await _boardConfigurationManager.CreateConfigurations(config);
+                    var configurations = new List<BoardConfiguration>();
+                    try
+                    {
+                        configurations = await _boardConfigurationManager.CreateConfigurations(config);
+                    }
+                    catch (Exception ex)
+                    {
+                        InfoTextBox.Text = $"Cannot create board configuration {ex}..." + Environment.NewLine;
+                    }
                     foreach (var configuration in configurations)
                     {
                         Dispatcher.Invoke(() =>
@@ -142,7 +152,16 @@ namespace ZenreRel.App
                             imgSpinner.Visibility = Visibility.Visible;
                         });
                         var progress = new Progress<string>(s => { InfoTextBox.AppendText(s + string.Empty); });
-                        await Task.WhenAll(Task.Run(() => { ConfigureBoard(progress, configuration); }));
+                        try
+                        {
+                            await Task.WhenAll(Task.Run(() => { ConfigureBoard(progress, configuration); }));
+                        }
+                        catch (Exception ex)
+                        {
+                            InfoTextBox.AppendText(Environment.NewLine + $"Cannot configure board {configuration.ReceiverMac} {ex.GetBaseException().Message}...");
+                            imgSpinner.Visibility = Visibility.Hidden;
+                            break;
+                        }
                         Dispatcher.Invoke(() =>
                         {
                             InfoTextBox.AppendText(
@@ -248,11 +267,11 @@ namespace ZenreRel.App
                     ValidationMessage = "MQTT Topic is not found. Please update admin site settings."
                 };
 
-            if (string.IsNullOrEmpty(selectedSite.mqttTopic))
+            if (string.IsNullOrEmpty(selectedSite.macPrefix))
                 return new ValidationResult
                 {
                     IsValid = false,
-                    ValidationMessage = "MQTT Topic is not found. Please update admin site settings."
+                    ValidationMessage = "MAC Prefix is not found. Please update admin site settings."
                 };
 
             if (!numberOfReceiversValidFormat || numReceivers < 1 || numReceivers > 100)

@@ -54,17 +54,19 @@ namespace ZenreRel.App
         /// </summary>
         public static void DownloadLatestFirmware(string firmwareUrl)
         {
-            var httpClient = new HttpClient();
             var file = new FileInfo(Directory.GetCurrentDirectory() + "\\cli\\4m.full.hex");
-            var response = httpClient.GetAsync(firmwareUrl).Result;
-            response.EnsureSuccessStatusCode();
-
-            using (var fs = response.Content.ReadAsStreamAsync().Result)
+            using (var httpClient = new HttpClient())
+            using (var response = httpClient.GetAsync(firmwareUrl).Result)
             {
-                using (var fileStream = File.Create(file.FullName))
+                response.EnsureSuccessStatusCode();
+
+                using (var fs = response.Content.ReadAsStreamAsync().Result)
                 {
-                    fs.Seek(0, SeekOrigin.Begin);
-                    fs.CopyTo(fileStream);
+                    using (var fileStream = File.Create(file.FullName))
+                    {
+                        fs.Seek(0, SeekOrigin.Begin);
+                        fs.CopyTo(fileStream);
+                    }
                 }
             }
         }

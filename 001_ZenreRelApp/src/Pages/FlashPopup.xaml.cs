@@ -22,8 +22,8 @@ namespace ZenreRel.App.Pages
     public partial class FlashPopup : Window
     {
         /// <summary>
-        /// Static, so every popup shares this manager and each constructor adds another handler to
-        /// its status event; a later popup also gets messages for the earlier ones.
+        /// Static, so every popup shares this manager; each popup adds a handler to its status
+        /// event and removes it when it closes.
         /// </summary>
         private static PowerShellManager _powerShellManager = new PowerShellManager();
         private static BoardConfigurationManager _boardConfigurationManager = new BoardConfigurationManager();
@@ -43,6 +43,7 @@ namespace ZenreRel.App.Pages
             _sites = sites;
 
             _powerShellManager.PowerShellStatusUpdate += _powerShellManager_PowerShellStatusUpdate;
+            Closed += (s, e) => _powerShellManager.PowerShellStatusUpdate -= _powerShellManager_PowerShellStatusUpdate;
         }
 
         #region events
@@ -174,6 +175,7 @@ namespace ZenreRel.App.Pages
             {
                 MessageBox.Show("Invalid Receiver Number Found in " + _receiverConfig.ReceiverMAC,
                                 "Unable to Re-Flash", MessageBoxButton.OK, MessageBoxImage.Error);
+                ProvisionButton.IsEnabled = true;
                 return;
             }
 
@@ -204,7 +206,18 @@ namespace ZenreRel.App.Pages
             IProgress<string> progress = new Progress<string>(s => { InfoTextBox.AppendText(s + string.Empty); });
 
             // Start processing the Board configuration
-            await Task.WhenAll(Task.Run(() => { ConfigureBoard(progress, configuration); }));
+            try
+            {
+                await Task.WhenAll(Task.Run(() => { ConfigureBoard(progress, configuration); }));
+            }
+            catch (Exception ex)
+            {
+                imgSpinner.Visibility = Visibility.Hidden;
+                MessageBox.Show("Configuration Re-Flash for " + configuration.ReceiverMac + " failed." + Environment.NewLine + Environment.NewLine + ex.GetBaseException().Message,
+                    "Unable to Re-Flash", MessageBoxButton.OK, MessageBoxImage.Error);
+                ProvisionButton.IsEnabled = true;
+                return;
+            }
 
             this.Dispatcher.Invoke(() =>
             {
@@ -280,7 +293,7 @@ namespace ZenreRel.App.Pages
         {
             var boardConfig = new BoardConfigurationView
             {
-                SiteName = lblSite.Content.ToString(),
+                SiteName = lblSite.Content?.ToString(),
                 NumberOfReceivers = "1",
                 StartingReceiverNumber = "1",
                 WifiSsid = WifiSsidTextBox.Text.Trim(),
@@ -300,7 +313,12 @@ namespace ZenreRel.App.Pages
 
             var site = _sites.FirstOrDefault(s => s.siteName.Equals(configSubmission.SiteName));
 
-            // A null site here throws, because nothing checks it before mqttTopic is read.
+            // A receiver whose site ID matches no site leaves the label empty, so no site is found.
+            if (site == null)
+            {
+                return new ValidationResult { IsValid = false, ValidationMessage = "Site is not found." };
+            }
+
             if (string.IsNullOrEmpty(site.mqttTopic))
             {
                 return new ValidationResult { IsValid = false, ValidationMessage = $"MQTT Topic is not found. Please update admin site settings." };

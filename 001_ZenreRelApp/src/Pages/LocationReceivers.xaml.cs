@@ -45,20 +45,30 @@ namespace ZenreRel.App.Pages
             var receiverManager = new ReceiverManager();
 
             List<ReceiverConfig> receivers = new List<ReceiverConfig>();
-            receivers = await receiverManager.GetReceiverConfigurations(siteID, Utilities.GetSettings().AdminApiUrl);
-            grdReceivers.ItemsSource = receivers;
+            try
+            {
+                receivers = await receiverManager.GetReceiverConfigurations(siteID, Utilities.GetSettings().AdminApiUrl);
+            }
+            catch (Exception ex)
+            {
+                // The grid is emptied, so the previous site's receivers are not shown for this one.
+                MessageBox.Show("Unable to load receivers." + Environment.NewLine + Environment.NewLine + ex.Message,
+                    "Application Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+
+            // A slower load for a site that is no longer selected leaves the newer grid alone.
+            if (siteID.Equals(SiteComboBox.SelectedValue))
+                grdReceivers.ItemsSource = receivers;
         }
 
-        private void SiteComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private async void SiteComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             try
             {
                 // Clearing the selection leaves AddedItems empty, and the empty catch swallows the
                 // index error this raises.
                 var site = (Site)e.AddedItems[0];
-                // The load is not awaited, so a failed service call goes unseen and a slower
-                // earlier load can overwrite a newer grid.
-                LoadReceivers(site.siteID);
+                await LoadReceivers(site.siteID);
             }
             catch
             {

@@ -136,8 +136,17 @@ namespace ZenreRel.App.Pages
 
                 // ConfigureBoard runs on a thread-pool thread so its sleeps, the flash and the
                 // blocking Wait do not freeze the page. Each board's work finishes before the loop
-                // moves on, so boards are done one at a time.
-                await Task.WhenAll(Task.Run(() => { ConfigureBoard(progress, configuration); }));
+                // moves on, so boards are done one at a time. A failed board ends the batch.
+                try
+                {
+                    await Task.WhenAll(Task.Run(() => { ConfigureBoard(progress, configuration); }));
+                }
+                catch (Exception ex)
+                {
+                    InfoTextBox.AppendText(Environment.NewLine + $"Cannot configure board {configuration.ReceiverMac} {ex.GetBaseException().Message}...");
+                    imgSpinner.Visibility = Visibility.Hidden;
+                    break;
+                }
 
                 Dispatcher.Invoke(() =>
                 {
@@ -186,7 +195,8 @@ namespace ZenreRel.App.Pages
             }
             catch (Exception ex)
             {
-                InfoTextBox.Text = $"Cannot save settings.json {ex}..." + Environment.NewLine;
+                // Shown in a box, since the log is cleared when the first board starts.
+                MessageBox.Show($"Cannot save settings.json {ex.Message}", "Application Error", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
 
