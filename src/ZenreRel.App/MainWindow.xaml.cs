@@ -133,10 +133,10 @@ namespace ZenreRel.App
 
             if (settings != null)
             {
-                var VBAdminService = new VbAdminService(settings.AdminApiUrl);
+                var vbAdminService = new VbAdminService(settings.AdminApiUrl);
                 // GetSites runs on a pool thread while the UI thread waits. A failure ends startup
                 // like a failed check, since neither page works without the sites.
-                var t = Task.Run(() => VBAdminService.GetSites());
+                var t = Task.Run(() => vbAdminService.GetSites());
                 try
                 {
                     t.Wait();

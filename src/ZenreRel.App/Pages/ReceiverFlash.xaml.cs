@@ -314,10 +314,10 @@ namespace ZenreRel.App.Pages
             // board overwrites the previous board's file.
             File.WriteAllText(UtilityHelper.CLIFolder + "\\config.json", configJson);
 
-            var power = _powerShellManager.FlashBoard(config.Settings.ComPort);
-            if(power.StandardError != null)
+            var result = _powerShellManager.FlashBoard(config.Settings.ComPort);
+            if(result.StandardError != null)
             {
-                foreach (var err in power.StandardError)
+                foreach (var err in result.StandardError)
                 {
                     // Pauses 500 ms before each error line is reported, so 10 lines add 5 seconds
                     // before registration starts.
